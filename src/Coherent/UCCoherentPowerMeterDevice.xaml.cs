@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AuroraPowerMeter.Coherent
+{
+    /// <summary>
+    /// UCCoherentPowerMeterDevice.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class UCCoherentPowerMeterDevice : UserControl
+    {
+        /// <summary>
+        /// The markup declares only the named root, so this panel has no elements of its own.
+        /// </summary>
+        public UCCoherentPowerMeterDevice()
+        {
+            InitializeComponent();
+        }
+    }
+}
