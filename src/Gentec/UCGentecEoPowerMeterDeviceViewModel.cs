@@ -3,7 +3,6 @@ using Aurora.Api;
 using Aurora.View;
 using AuroraDeviceCommon.Views;
 using AuroraUIComponent.Chart;
-using AuroraUIComponent.Controls;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
