@@ -191,8 +191,6 @@ namespace AuroraPowerMeter
                 return false;
             }
 
-            // For the PowerMax driver this always fails, so outside simulation the method returns
-            // false.
             if (_PowerMeter.WaveLengthCorrection(length) == false)
             {
                 return false;

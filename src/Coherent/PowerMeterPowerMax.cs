@@ -269,12 +269,11 @@ namespace AuroraPowerMeter.Coherent
         }
 
         /// <summary>
-        /// This meter type always reports failure, so wavelength correction succeeds only in
-        /// simulation.
+        /// Write only, as SetZero: true means the command was sent.
         /// </summary>
         public bool WaveLengthCorrection(int nLength)
         {
-            return false;
+            return Send($"{CMD_SET_WAVELENGTH} {nLength}");
         }
 
         bool IPowerMeter.IsConnected()
