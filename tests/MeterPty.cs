@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
+using Aurora.Api.Devices;
 
 namespace AuroraPowerMeter.Tests
 {
@@ -36,6 +37,17 @@ namespace AuroraPowerMeter.Tests
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("AURORA_SERIAL_DIR", folder);
             return folder;
+        }
+
+        /// <summary>
+        /// Points a config preset at this pair, with a short read time-out.
+        /// </summary>
+        public PowerMeterConfig Configure(PowerMeterConfig config)
+        {
+            var connConfig = (SerialConnConfig)config.ConnConfig;
+            connConfig.PortNum = this.PortNum;
+            connConfig.ReadTimeout = 500;
+            return config;
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using Aurora.Api;
-using Aurora.Api.Devices;
 using Xunit;
 
 namespace AuroraPowerMeter.Tests
@@ -12,14 +11,11 @@ namespace AuroraPowerMeter.Tests
         /// <summary>
         /// A PowerMeter activated on the pair with the kind's config preset.
         /// </summary>
-        internal static PowerMeter Activate(ePowerMeter kind, MeterPty pty)
+        private static PowerMeter Activate(ePowerMeter kind, MeterPty pty)
         {
             var powerMeter = new PowerMeter("PM1", kind, false);
             var config = kind == ePowerMeter.PowerMax ? PowerMeterConfig.GetDefaultConfig() : PowerMeterConfig.GetGentecIntegraConfig();
-            var connConfig = (SerialConnConfig)config.ConnConfig;
-            connConfig.PortNum = pty.PortNum;
-            connConfig.ReadTimeout = 500;
-            Assert.Equal((int)ERROR_CODE.NONE, powerMeter.Activate(config));
+            Assert.Equal((int)ERROR_CODE.NONE, powerMeter.Activate(pty.Configure(config)));
             return powerMeter;
         }
 
