@@ -13,19 +13,12 @@ namespace AuroraPowerMeter.Tests
     /// </summary>
     public class DriverTests
     {
-        private static PowerMeterPowerMax ConnectPowerMax(MeterPty pty)
+        /// <summary>
+        /// The driver connected to the pair with a config preset.
+        /// </summary>
+        private static T Connect<T>(T driver, MeterPty pty, PowerMeterConfig preset) where T : IPowerMeter
         {
-            var driver = new PowerMeterPowerMax("PM1");
-            var config = pty.Configure(PowerMeterConfig.GetDefaultConfig());
-            Assert.Equal((int)ERROR_CODE.NONE, driver.Connect((SerialConnConfig)config.ConnConfig));
-            return driver;
-        }
-
-        private static PowerMeterGT ConnectGentec(MeterPty pty)
-        {
-            var driver = new PowerMeterGT("GT1", false);
-            var config = pty.Configure(PowerMeterConfig.GetGentecIntegraConfig());
-            Assert.Equal((int)ERROR_CODE.NONE, driver.Connect((SerialConnConfig)config.ConnConfig));
+            Assert.Equal((int)ERROR_CODE.NONE, driver.Connect((SerialConnConfig)pty.Configure(preset).ConnConfig));
             return driver;
         }
 
@@ -34,7 +27,7 @@ namespace AuroraPowerMeter.Tests
         {
             using (var pty = new MeterPty())
             {
-                var driver = ConnectPowerMax(pty);
+                var driver = Connect(new PowerMeterPowerMax("PM1"), pty, PowerMeterConfig.GetDefaultConfig());
 
                 Assert.True(driver.Reset());
                 Assert.Equal("*RST\r\n", pty.Received());
@@ -50,7 +43,7 @@ namespace AuroraPowerMeter.Tests
         {
             using (var pty = new MeterPty())
             {
-                var driver = ConnectPowerMax(pty);
+                var driver = Connect(new PowerMeterPowerMax("PM1"), pty, PowerMeterConfig.GetDefaultConfig());
 
                 pty.Reply("T\r\n");
                 Assert.True(driver.CheckSystemStatus(out bool isOk));
@@ -70,7 +63,7 @@ namespace AuroraPowerMeter.Tests
         {
             using (var pty = new MeterPty())
             {
-                var driver = ConnectPowerMax(pty);
+                var driver = Connect(new PowerMeterPowerMax("PM1"), pty, PowerMeterConfig.GetDefaultConfig());
 
                 pty.Reply("3\r\n");
                 Assert.True(driver.CheckErrorCount(out int count));
@@ -112,7 +105,7 @@ namespace AuroraPowerMeter.Tests
         {
             using (var pty = new MeterPty())
             {
-                var driver = ConnectGentec(pty);
+                var driver = Connect(new PowerMeterGT("GT1", false), pty, PowerMeterConfig.GetGentecIntegraConfig());
 
                 pty.Reply("ACK\r\n");
                 Assert.True(call(driver));
@@ -128,7 +121,7 @@ namespace AuroraPowerMeter.Tests
         {
             using (var pty = new MeterPty())
             {
-                var driver = ConnectGentec(pty);
+                var driver = Connect(new PowerMeterGT("GT1", false), pty, PowerMeterConfig.GetGentecIntegraConfig());
 
                 pty.Reply("\r\n");
                 Assert.True(driver.ResetDevice());
