@@ -148,11 +148,12 @@ namespace AuroraPowerMeter.Gentec
             if (this.ContinuesMeasure)
             {
                 CurrentState = "측정중";
-                // The return code is ignored. On failure MeasureResult keeps its last value, so
-                // the chart repeats it.
-                powerMeter.Measure(out _);
-                CurrentPower = powerMeter.MeasureResult;
-                this.PowerMeterChart.AddPoint(CurrentPower);
+                // Only a successful reading updates the shown power and the chart.
+                if (powerMeter.Measure(out _) == (int)ERROR_CODE.NONE)
+                {
+                    CurrentPower = powerMeter.MeasureResult;
+                    this.PowerMeterChart.AddPoint(CurrentPower);
+                }
             }
             else
             {
