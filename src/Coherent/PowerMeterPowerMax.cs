@@ -165,7 +165,7 @@ namespace AuroraPowerMeter.Coherent
         {
             power = 0.0;
 
-            string str = SendAndRepely(CMD_READ);
+            string str = SendAndReply(CMD_READ);
             if (String.IsNullOrEmpty(str))
                 return false;
 
@@ -193,9 +193,9 @@ namespace AuroraPowerMeter.Coherent
         /// The ASCII round trip turns any non-ASCII character into '?' before writing. Null is
         /// returned when nothing is read.
         /// </summary>
-        private string SendAndRepely(string commnad)
+        private string SendAndReply(string command)
         {
-            byte[] data = Encoding.ASCII.GetBytes(commnad + "\r\n");
+            byte[] data = Encoding.ASCII.GetBytes(command + "\r\n");
             string sData = Encoding.ASCII.GetString(data);
             string readStr = WriteAndReadLine(sData);
 
@@ -234,7 +234,7 @@ namespace AuroraPowerMeter.Coherent
             // isOk stays true when no reply arrives. Only a reply of exactly T clears it; any
             // other text counts as OK.
             isOk = true;
-            string strResult = SendAndRepely(CMD_CHECK_SYS_STATUS);
+            string strResult = SendAndReply(CMD_CHECK_SYS_STATUS);
             if (String.IsNullOrEmpty(strResult))
             {
                 return false;
@@ -255,7 +255,7 @@ namespace AuroraPowerMeter.Coherent
         public bool CheckErrorCount(out int count)
         {
             count = 0;
-            string strResult = SendAndRepely(CMD_CHECK_NUM_ERROR);
+            string strResult = SendAndReply(CMD_CHECK_NUM_ERROR);
             // A missing reply gives null, which fails to parse and leaves count at 0.
             return int.TryParse(strResult, out count);
         }

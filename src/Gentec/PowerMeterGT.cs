@@ -89,7 +89,7 @@ namespace AuroraPowerMeter.Gentec
         public bool Measure(out double power)
         {
             power = 0.0;
-            string str = SendAndRepely(CMD_RETURNSINGLEMEASUREMENT);
+            string str = SendAndReply(CMD_RETURNSINGLEMEASUREMENT);
             if (str == null || str != REPLY_ACK)
                 return false;
 
@@ -120,7 +120,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool SetZero()
         {
-            string str = SendAndRepely(CMD_SETZEROOFFSET);
+            string str = SendAndReply(CMD_SETZEROOFFSET);
             if (str == null || str != REPLY_ACK)
                 return false;
 
@@ -131,9 +131,9 @@ namespace AuroraPowerMeter.Gentec
         /// Returns null when nothing is read. Otherwise it returns the reply with CR, LF and spaces
         /// trimmed from both ends.
         /// </summary>
-        private string SendAndRepely(string commnad)
+        private string SendAndReply(string command)
         {
-            string readStr = WriteAndReadLine($"{commnad}");
+            string readStr = WriteAndReadLine(command);
             if (String.IsNullOrEmpty(readStr))
             {
                 return null;
@@ -144,7 +144,7 @@ namespace AuroraPowerMeter.Gentec
         public bool AttenuatorOn(bool bOn)
         {
             string sCmd = bOn ? CMD_ATTENUATOR_ON : CMD_ATTENUATOR_OFF;
-            string str = SendAndRepely(sCmd);
+            string str = SendAndReply(sCmd);
 
             if (str == null || str != REPLY_ACK)
                 return false;
@@ -154,7 +154,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool SendDataPoint()
         {
-            string str = SendAndRepely(CMD_SENDDATAPOINT);
+            string str = SendAndReply(CMD_SENDDATAPOINT);
             if (str == null || str != REPLY_ACK)
                 return false;
 
@@ -163,7 +163,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool EndCAUMode()
         {
-            string str = SendAndRepely(CMD_ENDCAUMODE);
+            string str = SendAndReply(CMD_ENDCAUMODE);
             if (str == null || str != REPLY_ACK)
                 return false;
 
@@ -173,7 +173,7 @@ namespace AuroraPowerMeter.Gentec
         public bool AnticipationOn(bool bOn)
         {
             string sCmd = bOn ? CMD_ANTICIPATION_ON : CMD_ANTICIPATION_OFF;
-            string str = SendAndRepely(sCmd);
+            string str = SendAndReply(sCmd);
 
             if (str == null || str != REPLY_ACK)
                 return false;
@@ -184,7 +184,7 @@ namespace AuroraPowerMeter.Gentec
         public bool PowerCorrectionOn(bool bOn)
         {
             string sCmd = bOn ? CMD_POWERCORRECTION_ON : CMD_POWERCORRECTION_OFF;
-            string str = SendAndRepely(sCmd);
+            string str = SendAndReply(sCmd);
 
             if (str == null || str != REPLY_ACK)
                 return false;
@@ -194,7 +194,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool ResetDevice()
         {
-            string str = SendAndRepely(CMD_RESETDEVICE);
+            string str = SendAndReply(CMD_RESETDEVICE);
             if (str == null || str != "")
                 return false;
 
@@ -219,7 +219,7 @@ namespace AuroraPowerMeter.Gentec
         public bool ModifyTriggerLevel(double fLevel)
         {
             string sCmd = String.Format(CMD_MODIFYTRIGGERLEVEL, fLevel);
-            string str = SendAndRepely(sCmd);
+            string str = SendAndReply(sCmd);
 
             if (str == null || str != REPLY_ACK)
                 return false;
@@ -230,7 +230,7 @@ namespace AuroraPowerMeter.Gentec
         public bool ModifyMultiFactor(double fFactor)
         {
             string sCmd = String.Format(CMD_MODIFYMULTIFACTOR, fFactor);
-            string str = SendAndRepely(sCmd);
+            string str = SendAndReply(sCmd);
 
             if (str == null || str != REPLY_ACK)
                 return false;
@@ -244,7 +244,7 @@ namespace AuroraPowerMeter.Gentec
         public bool ModifyOffset(int nOffset)
         {
             string sCmd = String.Format(CMD_MODIFYOFFSET, nOffset);
-            string str = SendAndRepely(sCmd);
+            string str = SendAndReply(sCmd);
 
             if (str == null || str != REPLY_ACK)
                 return false;
@@ -255,7 +255,7 @@ namespace AuroraPowerMeter.Gentec
         public bool EnergyModeOn(bool bOn)
         {
             string sCmd = bOn ? CMD_ENERGYMODE_ON : CMD_ENERGYMODE_OFF;
-            string str = SendAndRepely(sCmd);
+            string str = SendAndReply(sCmd);
 
             if (str == null || str != REPLY_ACK)
                 return false;
@@ -265,7 +265,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool PhysicalScaleDown()
         {
-            string str = SendAndRepely(CMD_PHYSICALSCALEDOWN);
+            string str = SendAndReply(CMD_PHYSICALSCALEDOWN);
             if (str == null || str != REPLY_ACK)
                 return false;
 
@@ -274,7 +274,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool PhysicalScaleUp()
         {
-            string str = SendAndRepely(CMD_PHYSICALSCALEUP);
+            string str = SendAndReply(CMD_PHYSICALSCALEUP);
             if (str == null || str != REPLY_ACK)
                 return false;
 
@@ -283,7 +283,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool AutoScaleModeOn()
         {
-            string str = SendAndRepely(CMD_AUTOSCALEMODEON);
+            string str = SendAndReply(CMD_AUTOSCALEMODEON);
             if (str == null || str != REPLY_ACK)
                 return false;
 
