@@ -168,7 +168,7 @@ namespace AuroraPowerMeter.Coherent
             var power = _Device as PowerMeter;
             var result = power.Measure(out double powerValue);
             // Only a successful reading updates the shown power and the chart.
-            if (result == 0)
+            if (result == (int)ERROR_CODE.NONE)
             {
                 CurrentPower = powerValue;
 
