@@ -114,8 +114,6 @@ namespace AuroraPowerMeter.Gentec
         {
             var isVisible = (bool)obj;
 
-            var powerMeter = _Device as PowerMeter;
-
             if (isVisible)
             {
                 MonitorTimer.Start();
@@ -175,7 +173,6 @@ namespace AuroraPowerMeter.Gentec
             {
                 return;
             }
-            var powerMeter = _Device as PowerMeter;
 
             this.ContinuesMeasure = true;
         }
@@ -187,7 +184,6 @@ namespace AuroraPowerMeter.Gentec
                 return;
             }
 
-            var powerMeter = _Device as PowerMeter;
             this.ContinuesMeasure = false;
         }
 
