@@ -5,7 +5,7 @@ namespace AuroraPowerMeter
     public class PowerMeterEvent
     {
         /// <summary>
-        /// The Gentec view model subscribes with this literal text, so the two must stay equal.
+        /// Both panels subscribe to measure results for their device under this event id.
         /// </summary>
         public const string EVENT_ID_MEASURE_RESULT = "EVENT_ID_MEASURE_RESULT";
     }

@@ -88,7 +88,7 @@ namespace AuroraPowerMeter.Coherent
 
             // Param must be a (string, double) tuple of device id and power, or the cast throws.
             // Events for other devices are dropped by the id check.
-            aurora.EventObservable.AsObservable("EVENT_ID_MEASURE_RESULT")
+            aurora.EventObservable.AsObservable(PowerMeterEvent.EVENT_ID_MEASURE_RESULT)
                   .Select(msg => (ValueTuple<string, double>)msg.Param)
                   .Where(msg => msg.Item1 == powerMeter.DeviceId)
                   .Subscribe(power => OnPowerMeasured(power.Item2));

@@ -93,7 +93,7 @@ namespace AuroraPowerMeter.Gentec
 
             // The event Param must be a (string, double) tuple, otherwise the cast throws inside
             // the pipeline. Only events for this device's id pass.
-            aurora.EventObservable.AsObservable("EVENT_ID_MEASURE_RESULT")
+            aurora.EventObservable.AsObservable(PowerMeterEvent.EVENT_ID_MEASURE_RESULT)
                 .Select(msg => ((string deviceId, double power))msg.Param)
                 .Where(msg => msg.deviceId == powerMeter.DeviceId)
                 .Subscribe((power) => OnPowerMeasured(power.power));
